@@ -477,6 +477,7 @@ namespace BelviNia.EvviTec.EvroNex
 
         void AddPackages(string id, string title, string packages)
         {
+            tool.Call("addPackages", id, title, packages);
         }
 
 
