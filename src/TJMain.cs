@@ -176,6 +176,7 @@ namespace BelviNia.EvviTec.EvroNex
                     iconReadyList.Add(i);
                 }
             }
+            IconShowIndex = iconShowIndex;
             return iconReadyList.Count > 0;
         }
 
@@ -189,6 +190,7 @@ namespace BelviNia.EvviTec.EvroNex
                     insertReadyList.Add(i);
                 }
             }
+            InsertShowIndex = insertShowIndex;
             return insertReadyList.Count > 0;
         }
 
@@ -223,15 +225,17 @@ namespace BelviNia.EvviTec.EvroNex
 
         public void ShowIconEvent()
         {
-            TJAnalysis.Event("ID:" + iconDataList[iconReadyList[IconShowIndex]].id + "|"
-                + iconDataList[iconReadyList[IconShowIndex]].title + "|"
+            TJDataItem item = GetIconData();
+            TJAnalysis.Event("ID:" + item.id + "|"
+                + item.title + "|"
                 + AnalysisEvent.展示图标.ToString());
         }
 
         public void ShowInsertEvent()
         {
-            TJAnalysis.Event("ID:" + insertDataList[insertReadyList[InsertShowIndex]].id + "|"
-                + insertDataList[insertReadyList[InsertShowIndex]].title + "|"
+            TJDataItem item = GetInsertData();
+            TJAnalysis.Event("ID:" + item.id + "|"
+                + item.title + "|"
                 + AnalysisEvent.展示插屏.ToString());
         }
         #endregion
@@ -261,7 +265,7 @@ namespace BelviNia.EvviTec.EvroNex
         #region  打开URL
         public void OpenIconUrl()
         {
-            TJDataItem item = iconDataList[iconReadyList[IconShowIndex]];
+            TJDataItem item = GetIconData();
             TJAnalysis.Event("ID:" + item.id + "|"
                 + item.title + "|"
                 + AnalysisEvent.点击图标.ToString());
@@ -306,7 +310,7 @@ namespace BelviNia.EvviTec.EvroNex
 
         public void OpenInsertUrl()
         {
-            TJDataItem item = insertDataList[insertReadyList[InsertShowIndex]];
+            TJDataItem item = GetInsertData();
             TJAnalysis.Event(item.title + "|" + AnalysisEvent.点击插屏.ToString());
             if (item.urlType == URLTYPE.h5)
             {
@@ -533,16 +537,17 @@ namespace BelviNia.EvviTec.EvroNex
                 yield return req;
                 if (req.error == null)
                 {
+                    Texture2D texture = req.texture;
                     if (adtype == ADTYPE.icon)
                     {
-                        iconDataList[index].iconTexture2D = req.texture;
+                        iconDataList[index].iconTexture2D = texture;
                     }
                     else if (adtype == ADTYPE.insert)
                     {
-                        insertDataList[index].insertTexture2D_portrait = req.texture;
+                        insertDataList[index].insertTexture2D_portrait = texture;
                     }
                     if (!textureDic.ContainsKey(mUrl))
-                        textureDic.Add(mUrl, req.texture);
+                        textureDic.Add(mUrl, texture);
                     if (textureDic.Count > 50)//limit 50
                     {
                         textureDic.Clear();
@@ -690,10 +695,11 @@ namespace BelviNia.EvviTec.EvroNex
                 yield return req;
                 if (req.error == null)
                 {
-                    if (!promoDataDic[promoName].texture2DList.Contains(req.texture))
-                        promoDataDic[promoName].texture2DList.Add(req.texture);
+                    Texture2D texture = req.texture;
+                    if (!promoDataDic[promoName].texture2DList.Contains(texture))
+                        promoDataDic[promoName].texture2DList.Add(texture);
                     if (!textureDic.ContainsKey(mUrl))
-                        textureDic.Add(mUrl, req.texture);
+                        textureDic.Add(mUrl, texture);
                     if (textureDic.Count > 50)//limit 50
                     {
                         textureDic.Clear();

@@ -138,6 +138,8 @@ namespace BelviNia.EvviTec.EvroNex.Tests
             Assert.Equal("201", main.GetInsertData().id);
             Assert.Contains("com.tjad.Main.addPackages(202, 赛车大师, com.adserver.racing)", sdk.log.ToString());
 
+            // The second icon is shown when a shorter list comes: the first one is shown instead.
+            main.FreshIcon();
             Serve("api/promo/icon", "[" + TJJson.Serialize(new Dictionary<string, object> {
                 { "id", 103 }, { "title", "新图标" }, { "enable", "on" }, { "appTitle", "" }, { "appDescription", "" },
                 { "appCtatext", "" }, { "clickUrl", "" }, { "iconPicUrl", "http://image.adserver.example/promo1.png" },
