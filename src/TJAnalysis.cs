@@ -65,15 +65,15 @@ namespace BelviNia.EvviTec.EvroNex
             // PlayerPrefs state, even if that request fails.
             if (PlayerPrefs.GetInt("Install", 0) == 0) {
                 PlayerPrefs.SetInt("Install", 1);
-                Dictionary<string, object> instalInfo = new Dictionary<string, object>();
-                Dictionary<string, object> init = new Dictionary<string, object>();
+                Dictionary<string, object> installInfo = new Dictionary<string, object>();
+                Dictionary<string, object> context = new Dictionary<string, object>();
                 // Install and Startup carry no "who" field. The later calls add it, with the same
                 // device ID as context.deviceid.
-                instalInfo["appid"] = reyunKey;
-                instalInfo["context"] = init;
-                init["deviceid"] = SystemInfo.deviceUniqueIdentifier;
+                installInfo["appid"] = reyunKey;
+                installInfo["context"] = context;
+                context["deviceid"] = SystemInfo.deviceUniqueIdentifier;
                 
-                Instance.StartCoroutine(Request("install", TJJson.Serialize(instalInfo)));
+                Instance.StartCoroutine(Request("install", TJJson.Serialize(installInfo)));
             }
         }
 
@@ -81,10 +81,10 @@ namespace BelviNia.EvviTec.EvroNex
             if (!Instance)
                 return;
             Dictionary<string, object> startInfo = new Dictionary<string, object>();
-            Dictionary<string, object> init = new Dictionary<string, object>();
+            Dictionary<string, object> context = new Dictionary<string, object>();
             startInfo["appid"] = reyunKey;
-            startInfo["context"] = init;
-            init["deviceid"] = SystemInfo.deviceUniqueIdentifier;
+            startInfo["context"] = context;
+            context["deviceid"] = SystemInfo.deviceUniqueIdentifier;
 
             Instance.StartCoroutine(Request("startup", TJJson.Serialize(startInfo)));
         }
@@ -92,27 +92,27 @@ namespace BelviNia.EvviTec.EvroNex
         public static void Register() {
             if (!Instance)
                 return;
-            Dictionary<string, object> startInfo = new Dictionary<string, object>();
-            Dictionary<string, object> init = new Dictionary<string, object>();
-            startInfo["appid"] = reyunKey;
-            startInfo["who"] = Who;
-            startInfo["context"] = init;
-            init["deviceid"] = SystemInfo.deviceUniqueIdentifier;
+            Dictionary<string, object> registerInfo = new Dictionary<string, object>();
+            Dictionary<string, object> context = new Dictionary<string, object>();
+            registerInfo["appid"] = reyunKey;
+            registerInfo["who"] = Who;
+            registerInfo["context"] = context;
+            context["deviceid"] = SystemInfo.deviceUniqueIdentifier;
 
-            Instance.StartCoroutine(Request("register", TJJson.Serialize(startInfo)));
+            Instance.StartCoroutine(Request("register", TJJson.Serialize(registerInfo)));
         }
 
         public static void Loggedin() {
             if (!Instance)
                 return;
-            Dictionary<string, object> startInfo = new Dictionary<string, object>();
-            Dictionary<string, object> init = new Dictionary<string, object>();
-            startInfo["appid"] = reyunKey;
-            startInfo["who"] = Who;
-            startInfo["context"] = init;
-            init["deviceid"] = SystemInfo.deviceUniqueIdentifier;
+            Dictionary<string, object> loginInfo = new Dictionary<string, object>();
+            Dictionary<string, object> context = new Dictionary<string, object>();
+            loginInfo["appid"] = reyunKey;
+            loginInfo["who"] = Who;
+            loginInfo["context"] = context;
+            context["deviceid"] = SystemInfo.deviceUniqueIdentifier;
 
-            Instance.StartCoroutine(Request("loggedin", TJJson.Serialize(startInfo)));
+            Instance.StartCoroutine(Request("loggedin", TJJson.Serialize(loginInfo)));
         }
 
         /// <summary>
@@ -122,30 +122,30 @@ namespace BelviNia.EvviTec.EvroNex
             if (!Instance)
                 return;
             Debug.Log("TJAnalysis:"+evt);
-            Dictionary<string, object> startInfo = new Dictionary<string, object>();
-            Dictionary<string, object> init = new Dictionary<string, object>();
-            startInfo["appid"] = reyunKey;
-            startInfo["who"] = Who;
+            Dictionary<string, object> eventInfo = new Dictionary<string, object>();
+            Dictionary<string, object> context = new Dictionary<string, object>();
+            eventInfo["appid"] = reyunKey;
+            eventInfo["who"] = Who;
             // For example, gameKey "g1" and evt "win" give "g1|win". Before SetGameKey is called,
             // this gives "|win".
-            startInfo["what"] = gameKey + "|" + evt;
-            startInfo["context"] = init;
-            init["deviceid"] = SystemInfo.deviceUniqueIdentifier;
+            eventInfo["what"] = gameKey + "|" + evt;
+            eventInfo["context"] = context;
+            context["deviceid"] = SystemInfo.deviceUniqueIdentifier;
 
-            Instance.StartCoroutine(Request("event", TJJson.Serialize(startInfo)));
+            Instance.StartCoroutine(Request("event", TJJson.Serialize(eventInfo)));
         }
 
         public static void Heartbeat() {
             if (!Instance)
                 return;
-            Dictionary<string, object> startInfo = new Dictionary<string, object>();
-            Dictionary<string, object> init = new Dictionary<string, object>();
-            startInfo["appid"] = reyunKey;
-            startInfo["who"] = Who;
-            startInfo["context"] = init;
-            init["deviceid"] = SystemInfo.deviceUniqueIdentifier;
+            Dictionary<string, object> heartbeatInfo = new Dictionary<string, object>();
+            Dictionary<string, object> context = new Dictionary<string, object>();
+            heartbeatInfo["appid"] = reyunKey;
+            heartbeatInfo["who"] = Who;
+            heartbeatInfo["context"] = context;
+            context["deviceid"] = SystemInfo.deviceUniqueIdentifier;
 
-            Instance.StartCoroutine(Request("heartbeat", TJJson.Serialize(startInfo)));
+            Instance.StartCoroutine(Request("heartbeat", TJJson.Serialize(heartbeatInfo)));
         }
     }
 }
