@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using BelviNia.EvviTec.EvroNex;
 
 namespace BelviNia.EvviTec.EvroNex
 {
@@ -430,7 +429,7 @@ namespace BelviNia.EvviTec.EvroNex
             }
             catch (Exception e)
             {
-                TJAnalysis.Event(TJMain.AnalysisEvent.解析数据失败.ToString() + ": " + e.Message);
+                TJAnalysis.Event(AnalysisEvent.解析数据失败.ToString() + ": " + e.Message);
                 TJLog("解析失败");
                 return;
             }
@@ -677,8 +676,7 @@ namespace BelviNia.EvviTec.EvroNex
 
         private IEnumerator GetPromoImage(string promoName, int index)
         {
-            string mUrl = "";
-            mUrl = promoDataDic[promoName].promoImgLinks[index];
+            string mUrl = promoDataDic[promoName].promoImgLinks[index];
 
             if (textureDic.ContainsKey(mUrl))
             {
